@@ -225,7 +225,7 @@ namespace KNmIcomsBD.Tests
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out output, out error));
             Assert.NotEmpty(error);
             COMException e = Assert.Throws<COMException>(() => other.Generic(new object[] { "a" }, out output));
-            Assert.Contains("TimeoutException" + "El tiempo de inactividad ha sido superado", e.Message);
+            Assert.Contains("System.TimeoutExceptionEl tiempo de inactividad ha sido superado", e.Message);
         }
 
         [Fact]
