@@ -63,8 +63,9 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException e)
             {
+                // The server may have applied the delta already, so it is not sent again.
                 InicializaServer();
-                return result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? (object)DBNull.Value; 
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception exception)
             {
@@ -275,6 +276,9 @@ namespace KNmIcomsBD
             g_valueB = valueB;
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF> appserverGlobal = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF>(valueA, valueB);
+            // The channel being replaced, often faulted, is aborted so its connection is released.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = appserverGlobal.Channel;
         }
 
@@ -492,8 +496,8 @@ namespace KNmIcomsBD
         }
 
         /// <summary>
-        /// This is the only IKNmIcoms member that logs in again and retries after a connection loss
-        /// or timeout.
+        /// This is the only IKNmIcoms member that logs in again after a connection loss or timeout.
+        /// It retries after a connection loss only.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -526,14 +530,9 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException e)
             {
+                // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                object[] NewArrayParams = (object[])pDataIN;
-                object[] NewArrayParams2;
-                int resultEx;
-
-                resultEx = com.EjecutarSQL(NewArrayParams, out NewArrayParams2, out pStError);
-                pDataOUT = NewArrayParams2;
-                return resultEx;               
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception exception)
             {

@@ -229,6 +229,30 @@ namespace KNmIcomsBD.Tests
         }
 
         [Fact]
+        public void WritesAreNotSentAgainAfterATimeout()
+        {
+            Login();
+            KNmIcoms other = new KNmIcoms();
+            other.Set_Appserver("localhost", port);
+            Assert.Equal(0, other.ProgramLogin(new object[] { "eva" }, out output, out error));
+            host.Close();
+            ServiceHost restarted = AppServer.AppServer.Host(int.Parse(port));
+            try
+            {
+                log.GetStringBuilder().Clear();
+                Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE t SET n = n + 1" }, out output, out error));
+                Assert.Throws<COMException>(() => ((Midas.IAppServer)other).AS_ApplyUpdates("Clients", "delta", 0, out count, ref ownerData));
+                Assert.DoesNotContain("UPDATE", log.ToString());
+                Assert.DoesNotContain("AS_ApplyUpdates", log.ToString());
+                Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out output, out error));
+            }
+            finally
+            {
+                restarted.Abort();
+            }
+        }
+
+        [Fact]
         public void EjecutarSQLHandsBackTheServerError()
         {
             Login();
