@@ -20,8 +20,8 @@ namespace KNmIcomsBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmIcoms()
         {
@@ -36,7 +36,7 @@ namespace KNmIcomsBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
@@ -270,12 +270,12 @@ namespace KNmIcomsBD
             }
         }
         //-----------------------------   
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF> appserverGlobal = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF> appserverGlobal = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF>(host, port);
             // The channel being replaced, often faulted, is aborted so its connection is released.
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
