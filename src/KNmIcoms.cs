@@ -16,7 +16,7 @@ namespace KNmIcomsBD
         /// This text follows the exception type name in COM errors for connection loss and timeout,
         /// so the caller sees an "inactivity exceeded, log in again" prompt in Spanish.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in;
         object g_data_out;
         string g_Txterror;
@@ -65,7 +65,7 @@ namespace KNmIcomsBD
             {
                 // The server may have applied the delta already, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -158,7 +158,7 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -183,7 +183,7 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exception)
             {
@@ -208,7 +208,7 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -234,7 +234,7 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -262,7 +262,7 @@ namespace KNmIcomsBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -275,11 +275,11 @@ namespace KNmIcomsBD
             g_host = host;
             g_port = port;
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF> appserverGlobal = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF>(host, port);
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF> appserver = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcomsWCF>(host, port);
             // The channel being replaced, often faulted, is aborted so its connection is released.
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = appserverGlobal.Channel;
+            com = appserver.Channel;
         }
 
         /// <summary>
@@ -348,11 +348,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (System.TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -374,11 +374,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -401,11 +401,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -429,11 +429,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -456,11 +456,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -483,11 +483,11 @@ namespace KNmIcomsBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
@@ -532,7 +532,7 @@ namespace KNmIcomsBD
             {
                 // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exception)
             {
