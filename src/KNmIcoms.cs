@@ -45,12 +45,11 @@ namespace KNmIcomsBD
         //Midas.IAppServer Members
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object result;
             try
             {   
                 // A null result becomes DBNull so the COM caller receives a Null variant rather
                 // than an empty one.
-                return result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ??(object)DBNull.Value;                
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;                
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -59,7 +58,7 @@ namespace KNmIcomsBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                return result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? (object)DBNull.Value; 
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value; 
             }
             catch (System.TimeoutException e)
             {
@@ -446,9 +445,7 @@ namespace KNmIcomsBD
             try
             {
                 object[] NewArrayParams = (object[])pDataIN;
-                int result;
-                result = com.GenerarRMT(NewArrayParams);
-                return result;
+                return com.GenerarRMT(NewArrayParams);
             }
             catch (System.ServiceModel.FaultException exception)
             {
